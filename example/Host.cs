@@ -50,11 +50,12 @@ public static class Host
     // Opens a lobby for one local user of that profile and resolves its choice mask.
     public static PreGameRuleVoteController OpenLobby(string profile)
     {
+        PreGameController lobby = new PreGameController();
         LocalUser user = new LocalUser { userProfile = new UserProfile { fileName = profile } };
         EventSystem.current = new MPEventSystem { localUser = user };
         PreGameRuleVoteController voter = new PreGameRuleVoteController
             { localUser = user, networkUser = new NetworkUser { localUser = user } };
-        new PreGameController().ResolveChoiceMask();
+        lobby.ResolveChoiceMask();
         return voter;
     }
 

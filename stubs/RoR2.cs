@@ -164,7 +164,11 @@ namespace RoR2
 
         public RuleChoiceMask resolvedRuleChoiceMask => networkRuleChoiceMaskComponent.ruleChoiceMask;
 
-        public PreGameController() => instance = this;
+        public PreGameController()
+        {
+            instance = this;
+            PreGameRuleVoteController.instances.Clear();
+        }
 
         public void ResolveChoiceMask() => On.RoR2.PreGameController.Run(self =>
         {
