@@ -65,7 +65,7 @@ public static class Host
         if (action == "offer")
             voter.networkUser.RpcStoreRebirthItems(ItemCatalog.FindItemIndex(item));
         else
-            voter.SetVote(Rebirth.globalIndex, Rebirth.choices.FirstOrDefault(choice => choice.localName == item)?.globalIndex ?? -1);
+            voter.SetVote(Rebirth.globalIndex, Rebirth.choices.FindIndex(choice => choice.localName == item));
         PreGameController.instance.ResolveChoiceMask();
     }
 
@@ -89,7 +89,7 @@ public static class Host
 
         int vote = voter.votes[Rebirth.globalIndex];
         Console.WriteLine($"rebirth item: {voter.localUser.userProfile.RebirthItem ?? "none"}; " +
-                          $"vote: {(vote == -1 ? "none" : RuleCatalog.GetChoiceDef(vote).localName)}; " +
+                          $"vote: {(vote == -1 ? "none" : Rebirth.choices[vote].localName)}; " +
                           $"server holds: {voter.networkUser.serverRebirthItem ?? "none"}");
     }
 }

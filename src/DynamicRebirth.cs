@@ -157,7 +157,7 @@ namespace DynamicRebirth
             if (RuleCatalog.GetRuleDef(ruleIndex).globalName != PluginName || self.localUser == null ||
                 choiceValue == -1) return;
 
-            ItemIndex itemIndex = RuleCatalog.GetChoiceDef(choiceValue).itemIndex;
+            ItemIndex itemIndex = RuleCatalog.GetRuleDef(ruleIndex).choices[choiceValue].itemIndex;
             // Stores the pickup's internal name. This is null when the item has no pickup def.
             self.localUser.userProfile.RebirthItem =
                 PickupCatalog.GetPickupDef(PickupCatalog.FindPickupIndex(itemIndex))?.internalName;

@@ -115,6 +115,7 @@ namespace RoR2
         {
             allRuleDefs.Clear();
             allChoicesDefs.Clear();
+            AddRule(new RuleDef("Difficulty", "").AddChoice("Normal", null).ruleDef);
             On.RoR2.RuleCatalog.Run(() => { });
         }
     }
@@ -182,7 +183,7 @@ namespace RoR2
         {
             foreach (PreGameRuleVoteController voter in PreGameRuleVoteController.instances)
                 for (int rule = 0; rule < voter.votes.Length; rule++)
-                    if (voter.votes[rule] != -1 && !resolvedRuleChoiceMask[voter.votes[rule]])
+                    if (voter.votes[rule] != -1 && !resolvedRuleChoiceMask[RuleCatalog.allRuleDefs[rule].choices[voter.votes[rule]].globalIndex])
                         voter.votes[rule] = -1;
         }
     }
