@@ -316,16 +316,16 @@ namespace DynamicRebirth
         {
             // The local profile is taken from the current event system. This assumes
             // EventSystem.current is an MPEventSystem.
-            MPEventSystem plr = (MPEventSystem)EventSystem.current;
-            string fileName = plr.localUser?.userProfile.fileName;
-            List<ItemIndex> send = new List<ItemIndex>();
+            MPEventSystem eventSystem = (MPEventSystem)EventSystem.current;
+            string fileName = eventSystem.localUser?.userProfile.fileName;
+            List<ItemIndex> items = new List<ItemIndex>();
 
             // With no local user the result is empty, so every choice of this rule is masked off.
-            if (ReferenceEquals(fileName, null)) return send.ToArray();
+            if (ReferenceEquals(fileName, null)) return items.ToArray();
 
             string path = Path.Combine(SavesDirectory, fileName);
 
-            if (!File.Exists(path)) return send.ToArray();
+            if (!File.Exists(path)) return items.ToArray();
 
             foreach (string item in File.ReadAllLines(path))
             {
@@ -334,12 +334,12 @@ namespace DynamicRebirth
                 // Names missing from the current item catalog are skipped, so saved unlocks for
                 // items that no longer exist are ignored.
                 if (index != ItemIndex.None)
-                    send.Add(
+                    items.Add(
                         index
                     );
             }
 
-            return send.ToArray();
+            return items.ToArray();
         }
     }
 }
