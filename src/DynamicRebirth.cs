@@ -321,7 +321,7 @@ namespace DynamicRebirth
             List<ItemIndex> items = new List<ItemIndex>();
 
             // With no local user the result is empty, so every choice of this rule is masked off.
-            if (ReferenceEquals(fileName, null)) return items.ToArray();
+            if (fileName == null) return items.ToArray();
 
             string path = Path.Combine(SavesDirectory, fileName);
 
